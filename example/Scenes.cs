@@ -209,7 +209,8 @@ static class Scenes
 	static void LevelSelect(TrackGameManager manager, Transform canvas, bool competition) {
 		manager.levelSelectScreen = Make("LevelSelectScreen", canvas, 0, 0, typeof(RectTransform));
 		manager.LevelSelectBackground = Make("LevelSelectBackground", manager.levelSelectScreen.transform, 0, 0, typeof(RectTransform), typeof(Image));
-		GameObject view = Make("LevelScroll", manager.levelSelectScreen.transform, 0, 0, typeof(RectTransform), typeof(ScrollRect));
+		// The buttons are not under levelSelectScreen: the level reads its button's label after hiding that screen.
+		GameObject view = Make("LevelScroll", canvas, 0, 0, typeof(RectTransform), typeof(ScrollRect));
 		((RectTransform)view.transform).sizeDelta = new Vector2(1600, 1200);
 		GameObject content = Make("LevelContent", view.transform, 0, 0, typeof(RectTransform));
 		view.GetComponent<ScrollRect>().content = (RectTransform)content.transform;
