@@ -28,7 +28,7 @@ public static class Host
 		var output = new StringWriter();
 		Console.SetOut(output);
 		try {
-			Start(prefsFile ?? Path.GetTempFileName());
+			Start(prefsFile ?? Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
 			foreach (string command in commands)
 				if (!Execute(command)) break;
 			PlayerPrefs.Save();
