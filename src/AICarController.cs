@@ -48,6 +48,7 @@ public class AICarController : BaseCarController {
 			isWaitingToTurn = true;
 			return;
 		}
+		// A turn that need not wait is the queued turn applied at once.
 		PerformLateTurn (collidedTile);
 	}
 }
