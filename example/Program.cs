@@ -180,7 +180,8 @@ public static class Host
 				ArrowButton b = GameObject.Find(n).GetComponent<ArrowButton>();
 				return n + " " + b.counterText.text + (b.enabled ? "" : " (off)");
 			})));
-			lines.Add("slots: " + string.Join(" ", manager._arrowContainers.Select(c => SlotName(c.GetComponent<ArrowContainer>()))));
+			lines.Add("slots: " + string.Join(" ", manager._arrowContainers.Select(c => SlotName(c.GetComponent<ArrowContainer>())))
+				+ " strip at " + manager.ArrowContainerScrollRect.verticalNormalizedPosition.ToString("0.00") + " camera size " + Camera.main.orthographicSize);
 			lines.Add("car: " + CarState(manager._gamecar));
 			if (manager._competitionMode) lines.Add("computer car: " + CarState(manager._aiCar));
 		}

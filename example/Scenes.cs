@@ -157,6 +157,8 @@ static class Scenes
 		manager.ArrowsHUD = hud;
 		manager.ResetButton = UIButton("ResetButton", canvas.transform, 12, 16, manager.ResetContainers);
 		manager.MenuButton = UIButton("MenuButton", canvas.transform, -12, 16, manager.GoToMainMenu);
+		UIButton("ZoomIn", canvas.transform, 12, 13, () => manager.ZoomCamera(2f));
+		UIButton("ZoomOut", canvas.transform, 12, 11, () => manager.ZoomCamera(1f));
 		manager.levelLabel = Label("LevelLabel", canvas.transform, "");
 		manager.Lives = Hidden(Make("Lives", canvas.transform, 10, 9, typeof(RectTransform)));
 		manager.livesLabel = Label("LivesLabel", manager.Lives.transform, "X" + manager.totalLives);
@@ -188,7 +190,9 @@ static class Scenes
 
 	static GameObject Car(string name, params Type[] controller) {
 		GameObject car = Make(name, null, 0, 0, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator), typeof(AudioSource));
-		car.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+		// The front bumper: wider than long, so that a turn made on leaving a tile (ShouldWaitToTurn) still meets
+		// the next tiles' triggers.
+		car.GetComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.2f);
 		foreach (Type t in controller) car.AddComponent(t);
 		BaseCarController controls = car.GetComponent<BaseCarController>();
 		controls.scalableCarObject = Make("CarBody", car.transform, 0, 0, typeof(SpriteRenderer));

@@ -75,7 +75,7 @@ namespace UnityEngine.UI
 
 		public float verticalNormalizedPosition {
 			get { return Range <= 0 ? 1f : 1f - content.localPosition.y / Range; }
-			set { content.localPosition = new Vector3(content.localPosition.x, (1f - value) * Range, 0); }
+			set { if (!float.IsNaN(value)) content.localPosition = new Vector3(content.localPosition.x, (1f - value) * Range, 0); }
 		}
 
 		void Update() {
