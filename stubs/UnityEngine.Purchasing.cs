@@ -1,5 +1,6 @@
 // Stand-in for the engine's in-app purchasing (UnityEngine.Purchasing and its .Extension/.Security namespaces): a store
-// with the products it is given, unpaid and priced, that fails every purchase. Only a test's own call makes it accept.
+// with the products it is given, unpaid and priced, that fails every purchase. Only a test's own call makes it accept,
+// or takes it offline.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,9 +98,13 @@ namespace UnityEngine.Purchasing
 	public static class UnityPurchasing
 	{
 		public const string Price = "$2.99";
-		static bool acceptPurchases;
+		static bool acceptPurchases, unreachable;
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder) {
+			if (unreachable) {
+				listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
+				return;
+			}
 			var store = new Store { listener = listener };
 			foreach (ProductDefinition definition in builder.products)
 				store.products.all.Add(new Product { definition = definition, metadata = new ProductMetadata { localizedPriceString = Price } });
@@ -108,6 +113,8 @@ namespace UnityEngine.Purchasing
 
 		/// <summary>For tests only: the store then accepts purchases, as if paid.</summary>
 		public static void AcceptPurchasesForTests(bool accept) { acceptPurchases = accept; }
+		/// <summary>For tests only: while off, the store can't be reached and initialising it fails.</summary>
+		public static void StoreReachableForTests(bool reachable) { unreachable = !reachable; }
 
 		class Store : IStoreController, IExtensionProvider
 		{

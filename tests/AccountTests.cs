@@ -24,6 +24,7 @@ public abstract class ServerTest : IDisposable
 		server?.Stop();
 		AppSettings.serverHost = savedHost;
 		UnityPurchasing.AcceptPurchasesForTests(false);
+		UnityPurchasing.StoreReachableForTests(true);
 	}
 
 	static int FreePort() {

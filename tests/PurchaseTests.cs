@@ -1,4 +1,5 @@
 // Buying the full version: the parental equation, the store stand-in, the unlock and the in-game popup.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -62,5 +63,20 @@ public class PurchaseTests : ServerTest
 		string screen = Host.Run(new[] { "tap RestoreButton", "wait 0.1", "show" });
 		Assert.Contains("RestorePurchases FAIL. Not supported on this platform", screen);
 		Assert.Contains("competition block: shown, unlock button: shown", screen);
+	}
+
+	[Fact]
+	public void OfflineTheIAPButtonOpensTheInternetPopupUntilTheStoreIsRetriedThirtySecondsOn() {
+		UnityPurchasing.StoreReachableForTests(false);
+		IEnumerable<string> Commands() {
+			foreach (string command in new[] { "tap ClassicButton", "wait 1", "tap IAPButton", "show", "tap InternetErrorClose" }) yield return command;
+			UnityPurchasing.StoreReachableForTests(true);
+			foreach (string command in new[] { "wait 25", "tap IAPButton", "show", "tap InternetErrorClose", "wait 6", "tap IAPButton", "show" }) yield return command;
+		}
+		string[] shows = Host.Run(Commands()).Split("> show");
+		Assert.Contains("popups: InternetErrorPopup", shows[1]);
+		Assert.Contains("popups: InternetErrorPopup", shows[2]);
+		Assert.Contains("OnInitialized: PASS", shows[2]);
+		Assert.Contains("popups: IAPPopup", shows[3]);
 	}
 }
