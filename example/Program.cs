@@ -2,6 +2,7 @@
 // (tap, press, release, drag, answer, wait, show, quit), touching the screen and running the frames.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -13,6 +14,7 @@ public static class Host
 {
 	const float FrameTime = 1f / 60f;
 	static Dictionary<int, Touch> fingers = new Dictionary<int, Touch>();
+	static Dictionary<string, int> held = new Dictionary<string, int>();
 
 	public static void Main() {
 		Start(Environment.GetEnvironmentVariable("GAME_PREFS") ?? Path.Combine(AppContext.BaseDirectory, "player.prefs"));
@@ -40,6 +42,7 @@ public static class Host
 	static void Start(string prefsFile) {
 		Engine.Reset();
 		fingers.Clear();
+		held.Clear();
 		Input.SetTouches();
 		// What a new process would start with: the level carried across a scene reload is a static of the game's.
 		typeof(TrackGameManager).GetField("nextLevelID", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0);
@@ -66,8 +69,9 @@ public static class Host
 				case "press": Press(words[1]); break;
 				case "release": Release(words[1]); break;
 				case "drag":
-					int finger = Press(words[1]);
+					Press(words[1]);
 					Vector2 target = ScreenPoint(words[2]);
+					int finger = held[words[1]];
 					for (int i = 0; i < 3; i++) { fingers[finger] = new Touch { fingerId = finger, position = target, phase = TouchPhase.Moved }; Frames(1); }
 					Release(words[1], target);
 					break;
@@ -78,7 +82,7 @@ public static class Host
 					equation.Confirm();
 					Frames(1);
 					break;
-				case "wait": Frames((int)Math.Round(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) / FrameTime)); break;
+				case "wait": Frames((int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / FrameTime)); break;
 				case "show": Show(); break;
 				case "quit": return false;
 				default: Console.WriteLine("Unknown command: " + words[0]); break;
@@ -103,47 +107,51 @@ public static class Host
 		Input.SetTouches(fingers.Values.ToArray());
 	}
 
-	/// <summary>A named object, or slot:N for the N-th slot of the program.</summary>
+	/// <summary>A named object on screen, or slot:N for the N-th slot of the program; null when there is none.</summary>
 	static GameObject Find(string name) {
-		if (name.StartsWith("slot:")) return TrackGameManager.Instance._arrowContainers[int.Parse(name.Substring(5))];
-		GameObject found = GameObject.Find(name);
-		if (found == null) throw new ArgumentException("nothing named " + name + " is on screen");
-		return found;
+		if (!name.StartsWith("slot:")) return GameObject.Find(name);
+		int index = int.Parse(name.Substring(5));
+		TrackGameManager manager = TrackGameManager.Instance;
+		return manager != null && manager._arrowContainers != null && index < manager._arrowContainers.Count ? manager._arrowContainers[index] : null;
 	}
 
 	static Vector2 ScreenPoint(string name) {
 		string[] xy = name.Split(',');
-		Vector3 world = xy.Length == 2 && !name.StartsWith("slot:")
-			? new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0)
-			: Find(name).transform.position;
-		return Camera.main.WorldToScreenPoint(world);
+		if (xy.Length == 2)
+			return Camera.main.WorldToScreenPoint(new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0));
+		GameObject target = Find(name);
+		if (target == null) throw new ArgumentException("nothing named " + name + " is on screen");
+		return Camera.main.WorldToScreenPoint(target.transform.position);
 	}
 
 	/// <summary>A finger goes down on the object: touch buttons see the touch, UI elements their pointer-down.</summary>
-	static int Press(string name) {
+	static void Press(string name) {
+		var touch = new Touch { fingerId = Enumerable.Range(0, 10).First(id => !fingers.ContainsKey(id)), position = ScreenPoint(name), phase = TouchPhase.Began };
+		fingers[touch.fingerId] = touch;
+		held[name] = touch.fingerId;
 		GameObject target = Find(name);
-		int finger = Enumerable.Range(0, 10).First(id => !fingers.ContainsKey(id));
-		var touch = new Touch { fingerId = finger, position = ScreenPoint(name), phase = TouchPhase.Began };
-		fingers[finger] = touch;
-		foreach (EventTrigger trigger in target.GetComponents<EventTrigger>())
-			trigger.OnPointerDown(new PointerEventData { pointerId = finger, position = touch.position });
+		if (target != null)
+			foreach (EventTrigger trigger in target.GetComponents<EventTrigger>())
+				trigger.OnPointerDown(new PointerEventData { pointerId = touch.fingerId, position = touch.position });
 		Frames(1);
-		return finger;
 	}
 
-	/// <summary>The finger on the object lifts: a UI button is clicked, a touch button sees the finger leave.</summary>
+	/// <summary>The finger on the object lifts, where it is or at a given point: a UI button is clicked, a touch
+	/// button sees the finger leave. The finger lifts even when the object has gone with its scene.</summary>
 	static void Release(string name, Vector2? at = null) {
+		if (!held.TryGetValue(name, out int finger)) throw new ArgumentException("no finger is on " + name);
+		held.Remove(name);
+		var data = new PointerEventData { pointerId = finger, position = at ?? fingers[finger].position };
+		fingers[finger] = new Touch { fingerId = finger, position = data.position, phase = TouchPhase.Ended };
 		GameObject target = Find(name);
-		Vector2 position = at ?? ScreenPoint(name);
-		int finger = fingers.Keys.DefaultIfEmpty(-1).FirstOrDefault(id => Vector2.Distance(fingers[id].position, ScreenPoint(name)) < 1f || at.HasValue);
-		if (finger >= 0) fingers[finger] = new Touch { fingerId = finger, position = position, phase = TouchPhase.Ended };
-		var data = new PointerEventData { pointerId = finger, position = position };
-		foreach (EventTrigger trigger in target.GetComponents<EventTrigger>()) {
-			trigger.OnPointerUp(data);
-			trigger.OnPointerClick(data);
+		if (target != null) {
+			foreach (EventTrigger trigger in target.GetComponents<EventTrigger>()) {
+				trigger.OnPointerUp(data);
+				trigger.OnPointerClick(data);
+			}
+			Button button = target.GetComponent<Button>();
+			if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
 		}
-		Button button = target.GetComponent<Button>();
-		if (button != null && button.interactable && button.enabled) button.onClick.Invoke();
 		Frames(1);
 	}
 

@@ -804,8 +804,6 @@ public class TrackGameManager : MonoBehaviour {
 		keyObject.GetComponent<BoxCollider2D>().enabled = false;
 		key.StartCoroutine("DestroyArrow", 0.5f);
 		yield return Yielders.Get(0.5f);
-		// Adds back one up arrow after the demo.
-		_currentLevel._availableUpArrows++;
 		tutorialArrowButton.GetComponent<ArrowButton>().EnableArrow();
 		tutorial2ArrowButton.GetComponent<ArrowButton>().EnableArrow();
 		tutorialPlaying = false;

@@ -100,7 +100,9 @@ namespace UnityEngine
 			pairs = touching;
 
 			foreach (var m in messages) {
-				if (m.to.destroyed || m.other.destroyed) continue;
+				// A collider turned off by an earlier message of this step gets no more triggers; both sides of a
+				// collision still hear of it.
+				if (m.to.destroyed || m.other.destroyed || (m.message != "OnCollisionEnter2D" && !(m.to.enabled && m.other.enabled))) continue;
 				object argument = m.message == "OnCollisionEnter2D" ? new Collision2D { collider = m.other } : (object)m.other;
 				foreach (MonoBehaviour b in m.to.gameObject.components.OfType<MonoBehaviour>().ToList())
 					Engine.Call(b, m.message, argument, true);
