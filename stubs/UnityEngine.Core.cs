@@ -148,11 +148,10 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal string methodName;
-		internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal double resumeAt;
 		internal int resumeFrame;
 		internal bool done;
-		internal Coroutine waitingFor;
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -166,13 +165,10 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) {
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true;
 		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 		public void StopAllCoroutines() {
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;
 		}
 		public void Invoke(string methodName, float time) { Engine.invokes.Add((this, methodName, Engine.time + time)); }
-		public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.target == this); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -259,7 +255,7 @@ namespace UnityEngine
 			}
 			foreach (Coroutine c in coroutines.ToList()) {
 				if (c.done || c.owner == null || !c.owner.gameObject.activeInHierarchy) { c.done = true; continue; }
-				if (c.resumeFrame <= frame && c.resumeAt <= time + 1e-6 && (c.waitingFor == null || c.waitingFor.done)) Advance(c);
+				if (c.resumeFrame <= frame && c.resumeAt <= time + 1e-6) Advance(c);
 			}
 			coroutines.RemoveAll(c => c.done);
 			EndOfFrame();
@@ -339,30 +335,20 @@ namespace UnityEngine
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName) {
-			var c = new Coroutine { owner = owner, methodName = methodName };
+			var c = new Coroutine { owner = owner, methodName = methodName, routine = routine };
 			if (routine == null) { c.done = true; return c; }
-			c.stack.Push(routine);
 			coroutines.Add(c);
 			Advance(c);
 			return c;
 		}
 
 		static void Advance(Coroutine c) {
-			c.waitingFor = null;
-			while (!c.done && c.stack.Count > 0) {
-				IEnumerator top = c.stack.Peek();
-				bool more;
-				try { more = top.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e); more = false; c.stack.Clear(); }
-				if (!more) { if (c.stack.Count > 0) c.stack.Pop(); continue; }
-				object current = top.Current;
-				if (current is IEnumerator nested) { c.stack.Push(nested); continue; }
-				if (current is WaitForSeconds wait) c.resumeAt = time + wait.seconds;
-				else if (current is Coroutine other) c.waitingFor = other;
-				c.resumeFrame = frame + 1;
-				return;
-			}
-			c.done = true;
+			bool more;
+			try { more = c.routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e); more = false; }
+			if (!more) { c.done = true; return; }
+			if (c.routine.Current is WaitForSeconds wait) c.resumeAt = time + wait.seconds;
+			c.resumeFrame = frame + 1;
 		}
 
 		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent) {
@@ -441,6 +427,5 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; }
 		public static float time { get { return (float)Engine.time; } }
-		public static int frameCount { get { return Engine.frame; } }
 	}
 }

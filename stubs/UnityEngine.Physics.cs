@@ -43,22 +43,16 @@ namespace UnityEngine
 	{
 		public Vector2 velocity;
 		public float angularVelocity, gravityScale = 1f;
-		public bool isKinematic;
 	}
 
 	public class Collision2D
 	{
 		public Collider2D collider;
-		public GameObject gameObject { get { return collider.gameObject; } }
 	}
 
 	public static class Physics2D
 	{
 		internal static HashSet<(Collider2D, Collider2D)> pairs = new HashSet<(Collider2D, Collider2D)>();
-
-		public static Collider2D OverlapPoint(Vector2 point) {
-			return Colliders().FirstOrDefault(c => c.OverlapPoint(point));
-		}
 
 		static List<Collider2D> Colliders() {
 			return Engine.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider2D>()).Where(c => c.enabled).ToList();
