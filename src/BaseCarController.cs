@@ -258,7 +258,7 @@ public abstract class BaseCarController : MonoBehaviour {
 			_physicBody.velocity = originalVelocity.normalized * currentBoostFactor * VELOCITY_FACTOR;
 			StartCoroutine ("HitGround");
 			yield return Yielders.Get(0.3f);
-			targetTeleporter.GetComponent<CircleCollider2D> ().enabled = false;
+			targetTeleporter.GetComponent<CircleCollider2D> ().enabled = true;
 			_isWarping = false;
 		}
 	}

@@ -154,6 +154,15 @@ public class RaceTests : ServerTest
 	}
 
 	[Fact]
+	public void ATeleporterThatLandedTheCarJumpsItBackOnItsNextPass() {
+		string[] s = Screens(Host.Run(new[] { "tap ClassicButton", "wait 1", "tap Level11", "wait 3" }.Concat(Then("Key Down Right Left Down", "tap Car", "wait 7", "show", "wait 1", "show")),
+			CompetitionTests.Paid(true)));
+		Assert.Contains("car: (16.8, -8.0) speed 0.0", s[0]);
+		Assert.Contains("car: (11.0, -8.0) speed 4.0", s[1]);
+		Assert.DoesNotContain("Boom", string.Concat(s));
+	}
+
+	[Fact]
 	public void ABoostSpeedsTheCarUpAndAStainSlowsIt() {
 		string[] s = Level(8, Then("Key Down Right Right Down", "tap Car", "wait 3", "show", "wait 0.5", "show", "wait 6", "show"));
 		Assert.Contains("ApplyBoost", s[0]);
