@@ -18,6 +18,10 @@ public class RaceTests : ServerTest
 	static string[] Level(int level, params string[] commands) {
 		string prefs = NewPrefs();
 		Host.Run(Cheat, prefs);
+		return Level(prefs, level, commands);
+	}
+
+	static string[] Level(string prefs, int level, IEnumerable<string> commands) {
 		return Screens(Host.Run(new[] { "tap ClassicButton", "wait 1", "tap Level" + level, "wait 3" }.Concat(commands), prefs));
 	}
 
@@ -155,8 +159,7 @@ public class RaceTests : ServerTest
 
 	[Fact]
 	public void ATeleporterThatLandedTheCarJumpsItBackOnItsNextPass() {
-		string[] s = Screens(Host.Run(new[] { "tap ClassicButton", "wait 1", "tap Level11", "wait 3" }.Concat(Then("Key Down Right Left Down", "tap Car", "wait 7", "show", "wait 1", "show")),
-			CompetitionTests.Paid(true)));
+		string[] s = Level(CompetitionTests.Paid(true), 11, Then("Key Down Right Left Down", "tap Car", "wait 7", "show", "wait 1", "show"));
 		Assert.Contains("car: (16.8, -8.0) speed 0.0", s[0]);
 		Assert.Contains("car: (11.0, -8.0) speed 4.0", s[1]);
 		Assert.DoesNotContain("Boom", string.Concat(s));
@@ -182,8 +185,8 @@ public class RaceTests : ServerTest
 
 	[Fact]
 	public void PaidLevelTenGoesOnToElevenAndTheLastLevelBackToLevelSelect() {
-		string[] s = Screens(Host.Run(new[] { "tap ClassicButton", "wait 1", "tap Level10", "wait 3" }.Concat(Then("Key Right Up Up Left Left", "tap Car", "wait 15", "show"))
-			.Concat(Then("Key Down Right Down Down Left", "tap Car", "wait 16", "show")), CompetitionTests.Paid(true)));
+		string[] s = Level(CompetitionTests.Paid(true), 10, Then("Key Right Up Up Left Left", "tap Car", "wait 15", "show")
+			.Concat(Then("Key Down Right Down Down Left", "tap Car", "wait 16", "show")));
 		Assert.Contains("level: 11 lives: X3", s[0]);
 		Assert.Contains("DING DING", s[1]);
 		Assert.Contains("11:open+cup\ncar parked at level 11", s[1]);
