@@ -50,7 +50,9 @@ public class MoreAppsIcon : MonoBehaviour
         yield return image;
         if (image.error == null)
         {            
-            GetComponent<Image>().sprite = Sprite.Create(image.texture, new Rect(0, 0, image.texture.width, image.texture.height), new Vector2(0, 0));
+            // Each read of image.texture makes a new texture, so it is read once.
+            Texture2D texture = image.texture;
+            GetComponent<Image>().sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             iTween.MoveTo(parentPanel, parentPos, 1f);
         }
     }

@@ -66,7 +66,7 @@ public class Teleporter : MonoBehaviour {
         BaseCarController carController = collider.gameObject.GetComponent<BaseCarController>();
         if(carController != null) {
             GetComponentInChildren<Animator>().Play("Bounce");
-            // Passes the partner to the car's Bounce coroutine; it is null if pairing failed.
+            // Passes the partner to the car's Bounce coroutine; null if no other one shares its color.
             carController.StartCoroutine("Bounce", pairedTeleporter);
         }
     }

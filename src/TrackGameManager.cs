@@ -286,13 +286,12 @@ public class TrackGameManager : MonoBehaviour {
 	#region ButtonMethods
 	public void StartButtonPressed() {
 		//resets the level if the player lost
-		//addded 0.01 seconds to the delay so it is executed after ShowDefeatScreen on the defeat case
-		//otherwise these methods would conflict
-		if(tutorialPlaying)
+		//with no lives left the start is ignored, so the pending ShowDefeatScreen is not cancelled
+		if(tutorialPlaying || totalLives <= 0)
 			return;
 
-		// StopAllCoroutines also cancels a pending ResetLevel or ShowDefeatScreen from LoseLife.
-		// The reset is then restarted right away.
+		// StopAllCoroutines also cancels a pending ResetLevel from LoseLife. The reset is then
+		// restarted right away.
 		if(_playerLost) {
 			StopAllCoroutines();
 			// Coroutines here are started by name, so StopCoroutine by name and StopAllCoroutines
