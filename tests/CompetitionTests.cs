@@ -23,7 +23,7 @@ public class CompetitionTests : ServerTest
 		return prefs;
 	}
 
-	static string[] Level(int level, bool cheat, string cards, params string[] commands) {
+	internal static string[] Level(int level, bool cheat, string cards, params string[] commands) {
 		return RaceTests.Screens(Host.Run(new[] { "tap CompetitionButton", "wait 1", "tap Level" + level, "wait 3" }
 			.Concat(cards == null ? new string[0] : RaceTests.Program(cards)).Concat(commands), Paid(cheat)));
 	}

@@ -134,8 +134,7 @@ public class RaceTests : ServerTest
 
 		// The computer car finishing and an empty slot take the last two lives together; a start pressed
 		// while the defeat waits is ignored.
-		s = Screens(Host.Run(new[] { "tap CompetitionButton", "wait 1", "tap Level2", "wait 3", "tap Car", "wait 5" }
-			.Concat(Then("Key Left Left Down Down Left", "tap Car", "wait 11", "tap Car", "wait 6", "show")), CompetitionTests.Paid(true)));
+		s = CompetitionTests.Level(2, true, null, new[] { "tap Car", "wait 5" }.Concat(Then("Key Left Left Down Down Left", "tap Car", "wait 11", "tap Car", "wait 6", "show")).ToArray());
 		Assert.Contains("Lost all lives", s[0]);
 		Assert.Contains("levels: 1:open+cup 2:open+cup", s[0]);
 	}
