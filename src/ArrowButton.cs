@@ -65,15 +65,15 @@ public class ArrowButton : MultiTouchButton {
 	public void DisableArrow()
 	{
 		enabled = false;
-		gameObject.GetComponent<SpriteRenderer>().color = new Color(0.6f, 0.6f, 0.6f);;
-		transform.GetChild(0).GetComponent<TextMesh>().color = new Color(0.6f, 0.6f, 0.6f);;
+		gameObject.GetComponent<SpriteRenderer>().color = new Color(0.6f, 0.6f, 0.6f);
+		transform.GetChild(0).GetComponent<TextMesh>().color = new Color(0.6f, 0.6f, 0.6f);
 	}
 
 	public void EnableArrow()
 	{
 		enabled = true;
-		gameObject.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1);;
-		transform.GetChild(0).GetComponent<TextMesh>().color = new Color(1, 1, 1);;
+		gameObject.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1);
+		transform.GetChild(0).GetComponent<TextMesh>().color = new Color(1, 1, 1);
 	}
 	
 	public override void OnTouchDown()
