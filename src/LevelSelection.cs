@@ -219,11 +219,11 @@ public class LevelSelection : MonoBehaviour {
     {
         int levelIndex = int.Parse(levelButton.GetComponentInChildren<Text>().text);
         // Row number, 0-based; level 12 with 5 per row is row 2.
-        int level = (levelIndex - 1) / buttonsPerRow;
+        int row = (levelIndex - 1) / buttonsPerRow;
         int rows = GetComponent<GridLayoutGroup>().constraintCount;
         // Spreads rows over 1 (top) to 0 (bottom): with 5 rows, row 2 gives 0.5. A single row
         // divides by zero.
-        scrollview.verticalNormalizedPosition = 1.0f-level*(1.0f/(GetComponent<GridLayoutGroup>().constraintCount-1));
+        scrollview.verticalNormalizedPosition = 1.0f-row*(1.0f/(rows-1));
         Debug.Log(scrollview.verticalNormalizedPosition);
     }
 }
