@@ -1,8 +1,6 @@
 using UnityEngine;
 
 public class EndGameButton : MultiTouchButton {
-	
-	public EndGameButton(){}
 
     /// <summary>
     /// Passes every press straight to the manager.

@@ -13,10 +13,6 @@ public class TrackScrollButton : EventTrigger {
 	private bool buttonClicked = false;
 
 
-    public TrackScrollButton () {
-        
-    }
-
     /// <summary>
     /// Direction comes from the object name: any name containing "Up" scrolls up, and every other
     /// name scrolls down.
