@@ -103,7 +103,7 @@ public class TrackGameManager : MonoBehaviour {
 	private float ARROWS_CONTAINERS_OFFSET = 200f;
 	#endregion
 
-	#region VariablesVariables
+	#region Variables
 	public int totalLives = 3;
 	public GameObject redTeleporterPrefab;
 	public GameObject blueTeleporterPrefab;
