@@ -143,7 +143,7 @@ public class ArrowContainer : EventTrigger {
 		}
 		// The direction is reset only after the prefab is chosen. Resetting it earlier would
 		// always spawn a key.
-		arrowDirection = new Vector3 (0, 0);
+		arrowDirection = new Vector2 (0, 0);
 		spawnedArrow.transform.localScale = associatedButton.transform.lossyScale;
 		ArrowController ctrl = spawnedArrow.GetComponent<ArrowController>();
 		ctrl.Init (associatedButton);

@@ -179,7 +179,7 @@ public abstract class BaseCarController : MonoBehaviour {
 		var explosion = transform.FindGrandChild ("VoitureExplosion")
 				.FindChild ("Smoke");
 		explosion.eulerAngles = new Vector3 (0, 0, 90);
-		_physicBody.velocity = new Vector3 (0, 0, 0);
+		_physicBody.velocity = new Vector2 (0, 0);
 		_physicBody.angularVelocity = 0;
 		GetComponent<BoxCollider2D> ().enabled = false;
 
